@@ -56,7 +56,7 @@ namespace main
 
             foreach (string f in Directory.GetFiles(NxPath.LOG_PATH))
             {
-                if (f.Contains("-"))
+                if (Path.GetFileName(f).Contains("-"))
                 {
                     // The date format yyyy-MM-dd sorts in the same order as the dates, so a plain
                     // string comparison finds files older than the cutoff. For example,
