@@ -8,7 +8,7 @@ using Xunit;
 // Runs the program from a copy of its build output in a folder with "-" in its name, with the stub.
 public class ProgramTests : IDisposable
 {
-    private const string Server = "server = 127.0.0.1:8765\n";
+    private const string Server = "server = 127.0.0.1:8765\n", Valid = Server + "token = demo-token";
     private List<Process> procs = new List<Process>();
     private List<string> output = new List<string>();
     private string dir = Path.Combine(Path.GetTempPath(), "prog-" + Guid.NewGuid());
@@ -79,7 +79,7 @@ public class ProgramTests : IDisposable
     [Fact]
     public void SecondCopyExits()
     {
-        Run(Server + "token = demo-token");
+        Run(Valid);
         Wait(() => Printed("IPUPDATE"));
         var second = Start(Path.Combine(dir, "Program.dll"));
         Assert.True(second.WaitForExit(10000));
@@ -121,7 +121,7 @@ public class ProgramTests : IDisposable
         string older = rolled + DateTime.Now.AddDays(-11).ToString("yyyy-MM-dd"), kept = rolled + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd");
         File.WriteAllText(older, "");
         File.WriteAllText(kept, "");
-        Run(Server + "token = demo-token");
+        Run(Valid);
         Wait(() => Printed("IPUPDATE"));
         Assert.False(File.Exists(older));
         Assert.True(File.Exists(kept));
