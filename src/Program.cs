@@ -14,6 +14,7 @@ namespace main
         private Config cfg;
         private ILog log;
         private NxTalkie nxTalkie;
+        private ManualResetEventSlim myServerBound = new ManualResetEventSlim();
 
         public Program()
         {
@@ -30,6 +31,7 @@ namespace main
             {
                 var tcpListener = new TcpListener(IPAddress.Loopback, Global.MY_PORT);
                 tcpListener.Start();
+                myServerBound.Set();
 
                 while (true)
                 {
@@ -102,9 +104,10 @@ namespace main
             deleteOldLogFiles();
 
             // This is a foreground thread blocked in accept, so the process only ends through
-            // Environment.Exit.
+            // Environment.Exit. No server is signalled before the port is bound.
             var t = new Thread(StartMyServer);
             t.Start();
+            myServerBound.Wait();
             log.InfoFormat("Program._main, MyServer started. Port = {0}.", Global.MY_PORT);
             log.Info(cfg.ToString());
 
