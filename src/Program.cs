@@ -50,11 +50,7 @@ namespace main
 
         private void deleteOldLogFiles()
         {
-            string old;
-            DateTime d = DateTime.Now;
-
-            d = d.AddDays(-10);
-            old = d.ToString("yyyy-MM-dd");
+            string old = DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd");
 
             foreach (string f in Directory.GetFiles(NxPath.LOG_PATH))
             {
